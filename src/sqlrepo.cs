@@ -1086,6 +1086,7 @@ public class sqlrepo : Form
 							   MessageBoxButtons.OK,
 							   MessageBoxIcon.Hand);
 			   Application.Exit();
+			   return;
            }
 	       full = mreg.get_sval(skey, "_full");
 	       name = mreg.get_sval(skey, "_name");
@@ -1537,7 +1538,7 @@ public class sqlrepo : Form
 				            // conkey and confkey arrive as arrays like "{2}". The braces are
 				            // stripped and the 1-based position is read, so "{2}" gives column
 				            // index 1.
-				            prfx = cefg[3].Replace("{", "");
+				            prfx = cefg[5].Replace("{", "");
 				            prfx = prfx.Replace("}", "");
 				            Ccon.ipos = Convert.ToInt32(prfx);
 				            Ccon.ncol = tsvg.get_colm(k, Ccon.ipos-1);
@@ -1545,7 +1546,7 @@ public class sqlrepo : Form
                             if(k < 0) continue;
 				            {
 				                Ccon.rtab = cefg[4];
-				                prfx = cefg[5].Replace("{", "");
+				                prfx = cefg[3].Replace("{", "");
 				                prfx = prfx.Replace("}", "");
             				    Ccon.rpos = Convert.ToInt32(prfx) - 1;
 				                Ccon.rcol = tsvg.get_colm(k, Ccon.rpos);

@@ -99,7 +99,7 @@ public static class App
             }
         };
         t.Start();
-        try { a(); } finally { t.Stop(); t.Dispose(); }
+        try { a(); } finally { t.Stop(); t.Dispose(); Application.DoEvents(); }
         return seen;
     }
 
