@@ -9,18 +9,14 @@ using Microsoft.Win32;
 
 public class REG
 {
-    static string[] HIVE = { "HKEY_CURRENT_USER", "HKCU", "HKEY_LOCAL_MACHINE", "HKLM" };
+    // ---- get_skey: the key below HKCU (the program's settings live there alone)
 
-    // ---- get_hive
-
-    static RegistryKey get_hive(string path, out string skey)
+    static string get_skey(string path)
     {
         int i = path.IndexOf('\\');
-        string name = i < 0 ? path : path.Substring(0, i);
-        skey = i < 0 ? "" : path.Substring(i + 1);
-        int h = Array.IndexOf(HIVE, name.ToUpper());
-        if(h < 0) throw new ArgumentException("Invalid key name: " + path);
-        return h < 2 ? Registry.CurrentUser : Registry.LocalMachine;
+        string name = path.Substring(0, i < 0 ? path.Length : i).ToUpper();
+        if(name != "HKCU" && name != "HKEY_CURRENT_USER") throw new ArgumentException("Invalid key name: " + path);
+        return i < 0 ? "" : path.Substring(i + 1);
     }
 
     // ---- put_key
@@ -30,7 +26,7 @@ public class REG
         fp.WriteLine("[" + name + "]");
         foreach(string v in rkey.GetValueNames()) {
             object o = rkey.GetValue(v);
-            string s = (v.Length == 0) ? "@" : "\"" + v.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
+            string s = "\"" + v.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
             if(rkey.GetValueKind(v) == RegistryValueKind.DWord) fp.WriteLine(s + "=dword:" + ((int)o).ToString("x8"));
             else fp.WriteLine(s + "=\"" + o.ToString().Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"");
         }
@@ -58,18 +54,16 @@ public class REG
     static void do_import(string file)
     {
         RegistryKey rkey = null;
-        string skey, name, sval;
+        string name, sval;
         foreach(string text in File.ReadAllLines(file)) {
             string line = text.Trim();
             if(line.StartsWith("[") && line.EndsWith("]")) {
                 if(rkey != null) rkey.Close();
-                rkey = get_hive(line.Substring(1, line.Length - 2), out skey).CreateSubKey(skey);
+                rkey = Registry.CurrentUser.CreateSubKey(get_skey(line.Substring(1, line.Length - 2)));
                 continue;
             }
-            if(rkey == null || !(line.StartsWith("\"") || line.StartsWith("@="))) continue;
-            int p = 1;
-            if(line[0] == '@') name = ""; else p = get_str(line, 0, out name);
-            line = line.Substring(p + 1);
+            if(rkey == null || !line.StartsWith("\"")) continue;
+            line = line.Substring(get_str(line, 0, out name) + 1);
             if(line.StartsWith("dword:")) rkey.SetValue(name, Convert.ToInt32(line.Substring(6), 16), RegistryValueKind.DWord);
             else {
                 get_str(line, 0, out sval);
@@ -83,17 +77,16 @@ public class REG
 
     public static int Main(string[] args)
     {
-        string skey;
         try {
             string verb = args.Length > 0 ? args[0].ToUpper() : "";
             if(verb == "EXPORT" && args.Length > 2) {
-                RegistryKey hive = get_hive(args[1], out skey);
-                using(RegistryKey rkey = hive.OpenSubKey(skey)) {
+                string skey = get_skey(args[1]);
+                using(RegistryKey rkey = Registry.CurrentUser.OpenSubKey(skey)) {
                     if(rkey == null) throw new ArgumentException("The system was unable to find the specified registry key or value.");
                     using(StreamWriter fp = new StreamWriter(args[2], false, Encoding.Unicode)) {
                         fp.WriteLine("Windows Registry Editor Version 5.00");
                         fp.WriteLine();
-                        put_key(fp, rkey, hive.Name + (skey.Length > 0 ? "\\" + skey : ""));
+                        put_key(fp, rkey, "HKEY_CURRENT_USER" + (skey.Length > 0 ? "\\" + skey : ""));
                     }
                 }
             } else if(verb == "IMPORT" && args.Length > 1) do_import(args[1]);

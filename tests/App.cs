@@ -22,7 +22,7 @@ public static class App
         add_db("sample_pg", 4);
     }
 
-    public static void add_db(string name, int dt)
+    static void add_db(string name, int dt)
     {
         using (RegistryKey k = Registry.CurrentUser.CreateSubKey(skey + "\\" + name)) {
             k.SetValue("DB", 1, RegistryValueKind.DWord);
@@ -64,12 +64,11 @@ public static class App
 
     public static TreeNode node(string full)
     {
-        TreeView tv = get<TreeView>("mtvw");
-        TreeNode n = tv.Nodes[0];
-        foreach (string p in full.Split('\\').Length > 1 ? full.Substring(full.IndexOf('\\') + 1).Split('\\') : new string[0]) {
+        string[] path = full.Split('\\');
+        TreeNode n = get<TreeView>("mtvw").Nodes[0];
+        for (int i = 1; i < path.Length && n != null; i++) {
             TreeNode m = null;
-            foreach (TreeNode c in n.Nodes) if (c.Text == p) m = c;
-            if (m == null) return null;
+            foreach (TreeNode c in n.Nodes) if (c.Text == path[i]) m = c;
             n = m;
         }
         return n;
@@ -91,7 +90,9 @@ public static class App
         Timer t = new Timer();
         t.Interval = 200;
         t.Tick += delegate {
-            foreach (Form m in new List<Form>(Application.OpenForms.Cast())) {
+            Form[] open = new Form[Application.OpenForms.Count];
+            ((System.Collections.ICollection)Application.OpenForms).CopyTo(open, 0);
+            foreach (Form m in open) {
                 if (!m.Modal) continue;
                 FieldInfo fi = m.GetType().GetField("msgbox_text", BF);
                 seen.Add(fi != null ? (string)fi.GetValue(m) : m.Text);
@@ -102,8 +103,6 @@ public static class App
         try { a(); } finally { t.Stop(); t.Dispose(); Application.DoEvents(); }
         return seen;
     }
-
-    static IEnumerable<Form> Cast(this FormCollection c) { foreach (Form m in c) yield return m; }
 
     public static string read(string path)
     {
