@@ -636,9 +636,8 @@ public class CSQL
 
     ~CSQL()
     {
-        // The finalizer may run after lp has already been finalized or closed, in which case
-        // writing to it can throw.
-        if (lp != null)
+        // At exit the log's file stream may be closed before this finalizer runs: then nothing is written.
+        if (lp != null && lp.BaseStream != null && lp.BaseStream.CanWrite)
         {
             lp.WriteLine("~CSQL ()");
             lp.Flush();

@@ -733,9 +733,9 @@ public class sqlrepo : Form
 		   for(i = 0; i < rb.Length; i++) rb[i].Location = new Point(10, ys - (4-i) * 25);
 
 	       bnOK.Location = new Point(this.ClientRectangle.Width - mspc.SplitterDistance - 200, ys - 60);
-	       bnOK.Size = new Size(160, 20);
+	       bnOK.Size = new Size(160, 24);
 	       bnQT.Location = new Point(this.ClientRectangle.Width - mspc.SplitterDistance - 200, ys - 30);
-	       bnQT.Size = new Size(160, 20);
+	       bnQT.Size = new Size(160, 24);
 
 	       if(lvrb > 0) {
                lp.WriteLine("{0} {1} mfrm_Resize () OK ...", mdat.get_date(0), mdat.get_time(2));
@@ -947,7 +947,7 @@ public class sqlrepo : Form
                         cmnu.MenuItems.Add(Pdel);
                         break;
             }
-            mtvw.ContextMenu = cmnu;
+            cmnu.Show(mtvw, mtvw.PointToClient(Cursor.Position));
             lp.WriteLine("{0} {1} CtxtMenu ({2}) OK ...", mdat.get_date(0), mdat.get_time(2), ctyp);
         }
         catch(Exception e) {
@@ -1047,7 +1047,7 @@ public class sqlrepo : Form
 		      // blanked so the duplicate check in bnOK_Click no longer matches it.
 		      for(int i = 0; i < tcnd.Count; i++) {
                   if(string.Compare(tcnd[i].Text, name) == 0) {
-                     mtvw.Nodes.Remove(tcnd[i]);
+                     tcnd[i].Remove();
                      tcnd[i].Text = "";
                   }
 		      }

@@ -19,10 +19,11 @@ public class FormTests
         return App.closing(() => App.call(f, "bnOK_Click", null, null));
     }
 
-    static void menu(sqlrepo f, string full, int item)
+    // ---- menu: a left click stores the node as a right click does, then the chosen item's handler runs
+    static void menu(sqlrepo f, string full, string item)
     {
-        App.click(f, full, MouseButtons.Right);
-        App.get<TreeView>("mtvw").ContextMenu.MenuItems[item].PerformClick();
+        App.click(f, full, MouseButtons.Left);
+        App.call(f, item, new MenuItem(), System.EventArgs.Empty);
     }
 
     static sqlrepo start_with_queries()
@@ -90,7 +91,7 @@ public class FormTests
     public void add_query_under_reports()
     {
         sqlrepo f = start_with_queries();
-        menu(f, "SQL Reporter\\sample_my\\Reports", 0);
+        menu(f, "SQL Reporter\\sample_my\\Reports", "cmnu_Add");
         Assert.Equal("Reports", ed[0].Text);
         Assert.Contains("Name required!", ok(f));
         ed[1].Text = "q1";
@@ -109,7 +110,7 @@ public class FormTests
     public void edit_query_stores_sql_and_type_then_runs_it()
     {
         sqlrepo f = start_with_queries();
-        menu(f, "SQL Reporter\\sample_my\\Reports\\q1", 0);
+        menu(f, "SQL Reporter\\sample_my\\Reports\\q1", "cmnu_Edt");
         Assert.StartsWith("SELECT\r\n oid,\r\n item", ed[3].Text);
         Assert.True(rb[3].Checked);
         ed[3].Text = ed[3].Text + " ORDER BY oid";
@@ -123,20 +124,21 @@ public class FormTests
     public void delete_query_by_menu_and_by_delete_key()
     {
         sqlrepo f = start_with_queries();
-        string full = "SQL Reporter\\sample_my\\Reports\\q1";
+        string full = "SQL Reporter\\sample_my\\Reports\\q2";
         App.click(f, full, MouseButtons.Left);
-        f.get_sql_res(full, "q1", 3);
-        string htm = App.rdir + "/SQL Reporter/sample_my/Reports/q1.htm";
+        f.get_sql_res(full, "q2", 3);
+        string htm = App.rdir + "/SQL Reporter/sample_my/Reports/q2.htm";
         Assert.True(System.IO.File.Exists(htm));
-        var seen = App.closing(() => menu(f, full, 1));
-        Assert.Contains("Do you want to delete this Query: q1?", seen);
-        Assert.Null(Registry.CurrentUser.OpenSubKey(App.skey + "\\sample_my\\Reports\\q1"));
-        Assert.Null(App.node(full));
+        TreeNode reps = App.node("SQL Reporter\\sample_my\\Reports");
+        var seen = App.closing(() => menu(f, full, "cmnu_Del"));
+        Assert.Contains("Do you want to delete this Query: q2?", seen);
+        Assert.Null(Registry.CurrentUser.OpenSubKey(App.skey + "\\sample_my\\Reports\\q2"));
+        Assert.Single(reps.Nodes);
         Assert.False(System.IO.File.Exists(htm));
 
-        App.click(f, "SQL Reporter\\sample_my\\Reports\\q2", MouseButtons.Left);
+        App.click(f, "SQL Reporter\\sample_my\\Reports\\q1", MouseButtons.Left);
         Assert.Empty(App.closing(() => App.call(f, "mtvw_KeyDown", null, new KeyEventArgs(Keys.Delete))));
-        Assert.Null(Registry.CurrentUser.OpenSubKey(App.skey + "\\sample_my\\Reports\\q2"));
-        Assert.Null(App.node("SQL Reporter\\sample_my\\Reports\\q2"));
+        Assert.Null(Registry.CurrentUser.OpenSubKey(App.skey + "\\sample_my\\Reports\\q1"));
+        Assert.Empty(reps.Nodes);
     }
 }

@@ -1,3 +1,5 @@
+using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -17,5 +19,15 @@ public class StartTests
         }
         Assert.Equal(2, App.db("sample_my").dtyp);
         Assert.Equal(4, App.db("sample_pg").dtyp);
+    }
+
+    // ---- at exit the log's file stream may be finalized before a CSQL is
+    [Fact]
+    public void csql_finalizer_leaves_a_closed_log_alone()
+    {
+        FileStream fs = new FileStream(Path.GetTempFileName(), FileMode.Create);
+        CSQL c = new CSQL(new StreamWriter(fs));
+        fs.Close();
+        typeof(CSQL).GetMethod("Finalize", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, null);
     }
 }
