@@ -71,6 +71,7 @@ public class CReg
         {
             // Opened writable because DeleteValue needs write access. A missing key returns
             // quietly without logging.
+            if (SKEY != null) SKEY.Close();
             SKEY = RKEY.OpenSubKey(skey, true);
             if (SKEY == null) return;
 
@@ -105,6 +106,7 @@ public class CReg
             {
                 sarr.Add(s);
             }
+            TKEY.Close();
 
         }
 
@@ -124,6 +126,7 @@ public class CReg
             // Returns -1 when the key or value is missing or on any error, so a stored -1 cannot
             // be told apart from absent. A value that is not a DWORD makes the cast throw, which
             // is logged, and then returns -1.
+            if (SKEY != null) SKEY.Close();
             SKEY = RKEY.OpenSubKey(skey, false);
             if (SKEY == null) return -1;
             if (SKEY.GetValue(rvar,null) == null) return -1;
@@ -147,6 +150,7 @@ public class CReg
         {
             // A missing key or value gives "", but an exception such as a non-string value gives
             // null. Callers need to handle both.
+            if (SKEY != null) SKEY.Close();
             SKEY = RKEY.OpenSubKey(skey, false);
             if (SKEY == null) return "";
             if (SKEY.GetValue(rvar, null) == null) return "";
@@ -173,9 +177,10 @@ public class CReg
             RegistryKey mkey = RKEY.CreateSubKey(skey);
             if (mkey == null) return;
 
-            // The uint is stored as a DWORD. get_dval reads it back as int, so values above
-            // int.MaxValue come back negative.
-            mkey.SetValue(rvar, dwrd, RegistryValueKind.DWord);
+            // The uint is stored bit for bit as a DWORD. get_dval reads it back as int, so values
+            // above int.MaxValue come back negative.
+            mkey.SetValue(rvar, unchecked((int)dwrd), RegistryValueKind.DWord);
+            mkey.Close();
         }
 
         catch(Exception e1) 
@@ -195,6 +200,7 @@ public class CReg
             if (mkey == null) return;
 
             mkey.SetValue(rvar, rstr, RegistryValueKind.String);
+            mkey.Close();
         }
 
         catch(Exception e1) 

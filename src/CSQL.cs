@@ -571,7 +571,7 @@ public class CSQL
             err = "CSQL::" + e.Message;
             lp.WriteLine("CSQL::csv_tab ({0}) {1}", file, e.Message);
             lp.Flush();
-            return 0;
+            return 1;
         }
 
 

@@ -407,7 +407,8 @@ public class CTSM
 
   ~CTSM ()
   {
-    if (lp != null)
+    // At exit the log's file stream may be closed before this finalizer runs: then nothing is written.
+    if (lp != null && lp.BaseStream != null && lp.BaseStream.CanWrite)
     {
       lp.WriteLine ("~CTSM ()");
       lp.Flush();

@@ -277,6 +277,7 @@ public class sqlrepo : Form
           mtvw.Nodes.Add(ttop);
 
           mreg.enm_skey(skey);
+          tndb = new TreeNode[CReg.sarr.Count];
           i = 0;
           for(int p = 0; p < CReg.sarr.Count; p++) {
               qstr = CReg.sarr[p];
@@ -304,8 +305,8 @@ public class sqlrepo : Form
               if(!Directory.Exists(rdir)) Directory.CreateDirectory(rdir);
               CDBS.Add(cdbt);
 
-              // tndb holds at most 10 database nodes. i counts only the entries added to CDBS, so
-              // tndb[p] later lines up with CDBS[p].
+              // tndb has room for every database subkey. i counts only the entries added to CDBS,
+              // so tndb[p] later lines up with CDBS[p].
               tndb[i] = new TreeNode(qstr);
               tndb[i].ImageIndex = 1;
               tndb[i].SelectedImageIndex = 1;
@@ -749,9 +750,12 @@ public class sqlrepo : Form
 
     void mtvw_KeyDown(object s, KeyEventArgs e)
     {
-	  // KeyValue 46 is the Delete key. cmnu_Del gets a null sender here, so it deletes without
-	  // asking.
-	  if(e.KeyValue == 46) {
+	  // KeyValue 46 is the Delete key. Like the context menu's "Delete query", it acts only on a
+	  // query node (image index 3 under "Reports"), and only while the clicked node that cmnu_Del
+	  // reads back is still the selected one. cmnu_Del gets a null sender here, so it deletes
+	  // without asking.
+	  if(e.KeyValue == 46 && mreg.get_dval(skey, "iidx") == 3 && mreg.get_dval(skey, "ipar") % MTXT.Length == 0
+	     && mtvw.SelectedNode != null && mtvw.SelectedNode.FullPath == mreg.get_sval(skey, "_full")) {
       	  cmnu_Del(null, null);
 	  }
     } // mtvw_KeyDown

@@ -136,6 +136,13 @@ public class FormTests
         Assert.Single(reps.Nodes);
         Assert.False(System.IO.File.Exists(htm));
 
+        // the Delete key leaves a database, a folder, a table and a query no longer selected alone
+        foreach (string n in new[] { "", "\\Reports", "\\Schema\\orders", "\\Reports\\q1" }) {
+            App.click(f, "SQL Reporter\\sample_my" + n, n == "" ? MouseButtons.Right : MouseButtons.Left);
+            if (n.EndsWith("q1")) App.get<TreeView>("mtvw").SelectedNode = reps;
+            App.call(f, "mtvw_KeyDown", null, new KeyEventArgs(Keys.Delete));
+        }
+        Assert.NotNull(Registry.CurrentUser.OpenSubKey(App.skey + "\\sample_my\\Reports\\q1"));
         App.click(f, "SQL Reporter\\sample_my\\Reports\\q1", MouseButtons.Left);
         Assert.Empty(App.closing(() => App.call(f, "mtvw_KeyDown", null, new KeyEventArgs(Keys.Delete))));
         Assert.Null(Registry.CurrentUser.OpenSubKey(App.skey + "\\sample_my\\Reports\\q1"));

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using Xunit;
 
 public class StartTests
@@ -19,15 +20,33 @@ public class StartTests
         }
         Assert.Equal(2, App.db("sample_my").dtyp);
         Assert.Equal(4, App.db("sample_pg").dtyp);
+
+        // more than ten databases
+        for (int i = 0; i < 9; i++)
+            Registry.CurrentUser.CreateSubKey(App.skey + "\\unused" + i).SetValue("DB", 0, RegistryValueKind.DWord);
+        Assert.Empty(App.closing(() => App.start()));
+        Assert.Equal(11, App.node("SQL Reporter").Nodes.Count);
     }
 
-    // ---- at exit the log's file stream may be finalized before a CSQL is
+    // ---- a DWORD above int.MaxValue is stored and reads back negative
     [Fact]
-    public void csql_finalizer_leaves_a_closed_log_alone()
+    public void set_dval_stores_values_above_int_max()
+    {
+        CReg r = new CReg(2);
+        r.set_dval(App.skey, "big", 0x80000000);
+        Assert.Equal(int.MinValue, r.get_dval(App.skey, "big"));
+    }
+
+    // ---- at exit the log's file stream may be finalized before a CSQL or CTSM is
+    [Fact]
+    public void finalizers_leave_a_closed_log_alone()
     {
         FileStream fs = new FileStream(Path.GetTempFileName(), FileMode.Create);
-        CSQL c = new CSQL(new StreamWriter(fs));
+        StreamWriter lp = new StreamWriter(fs);
+        CSQL c = new CSQL(lp);
+        CTSM t = new CTSM(lp);
         fs.Close();
         typeof(CSQL).GetMethod("Finalize", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, null);
+        typeof(CTSM).GetMethod("Finalize", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(t, null);
     }
 }
