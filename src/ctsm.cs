@@ -200,6 +200,7 @@ public class CTSM
     int   ptyp = 0;
     int   aw;
     int   xx, yy;
+    string cnam;
 
     aw = 10;
     ln = 10;
@@ -348,11 +349,11 @@ public class CTSM
             yy += ln;
             t = ctab[i].cpks.Count;
             j = 0;
-            // The suffixes are appended to the stored column names, so each further draw_svg call
-            // adds them again.
+            // The suffixes go on a copy of the column name; the stored names stay as they are.
+            cnam = ctab[i].colm[n];
             while (j < t)
             {
-              if (ctab[i].cpks[j] == n) ctab[i].colm[n] += " [PK]";
+              if (ctab[i].cpks[j] == n) cnam += " [PK]";
               j++;
             }
             if (ctab[i].PK == n)
@@ -362,9 +363,9 @@ public class CTSM
             }
             else if (ctab[i].bifk[n])
             {
-              ctab[i].colm[n] += " (fk)";
+              cnam += " (fk)";
             }
-            sw.WriteLine ("  <text x='{0}' y='{1}' fill='blue'  font-family='sans-serif' font-size='8pt'>{2}</text>", xx, yy, ctab[i].colm[n]);
+            sw.WriteLine ("  <text x='{0}' y='{1}' fill='blue'  font-family='sans-serif' font-size='8pt'>{2}</text>", xx, yy, cnam);
             sw.Flush();
             n++;
           }

@@ -89,6 +89,7 @@ public class ReportTests
             Assert.Equal(1, Regex.Matches(cons, "<tr>").Count - 1);
             string tabs = App.read(top + db + "/Schema/_Tables.htm");
             Assert.Matches("<td>name</td>\\s*<td>(varchar|character varying)</td>\\s*<td>40</td>", tabs);
+            Assert.Contains("<td>cust</td>", tabs);
         }
         Assert.Contains("<td>fk_orders_cust</td>", App.read(top + "sample_my/Schema/_Constraints.htm"));
     }
